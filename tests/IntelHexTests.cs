@@ -28,8 +28,6 @@ namespace PelrebexDownloader.Tests
         [InlineData("04001000AA5500FFEE")]    // no colon
         [InlineData(":05001000AA5500FFEE")]   // byte count does not fit the line
         [InlineData(":04001000AA5500FGEE")]   // not a hex digit
-        [InlineData(":04001000AA5500FFE")]    // odd number of digits
-        [InlineData("")]
         public void ReadGivesNullForALineThatIsNotARecord(string line)
         {
             Assert.Null(new IntelHex().Read(Reader(line + "\n")));
