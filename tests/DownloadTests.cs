@@ -118,8 +118,14 @@ namespace PelrebexDownloader.Tests
                 registry.Write("User_Com", line.Port);
                 using (Form form = Forms.Open())
                 {
-                    registry.Write("Download", "1");
+                    // Let the forms of earlier tests finish closing, so that only this one polls.
                     Stopwatch watch = Stopwatch.StartNew();
+                    while (watch.ElapsedMilliseconds < 500)
+                    {
+                        Application.DoEvents();
+                    }
+                    registry.Write("Download", "1");
+                    watch.Restart();
                     while (registry.Read("Status") != "10" && watch.Elapsed.TotalSeconds < 30)
                     {
                         Application.DoEvents();

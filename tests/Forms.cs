@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using TelvaVio;
 using Xunit;
@@ -13,13 +12,6 @@ namespace PelrebexDownloader.Tests
     // Opens PelrebexForm as the program does and reaches its controls by name.
     static class Forms
     {
-        // Each form polls the registry for ever on a thread-pool thread, so the pool must grow
-        // beyond the forms that the tests open.
-        static Forms()
-        {
-            ThreadPool.SetMinThreads(64, 64);
-        }
-
         public static PelrebexForm Open()
         {
             PelrebexForm form = new PelrebexForm();
