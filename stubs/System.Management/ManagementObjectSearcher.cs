@@ -18,11 +18,8 @@ namespace System.Management
 
     public class ManagementObjectSearcher : IDisposable
     {
-        private readonly string _query;
-
         public ManagementObjectSearcher(string queryString)
         {
-            _query = queryString;
         }
 
         // Runs the query. With no WMI service to answer it, the result is always empty.
