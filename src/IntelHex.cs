@@ -24,13 +24,18 @@ namespace HexInIt
         private IntelHexStructure _record = new IntelHexStructure();
 
         // Reads the next line as one record and makes it the current record. Returns null at the
-        // end of the stream, and for a line that is not a well-formed record with a right checksum.
+        // end of the stream, and throws for a line that is not a well-formed record with a right
+        // checksum, so that a damaged file is not taken for a shorter one.
         public IntelHexStructure Read(StreamReader reader)
         {
             string line = reader.ReadLine();
-            if (line == null || line.Length < 11 || line[0] != ':' || line.Length % 2 == 0)
+            if (line == null)
             {
                 return null;
+            }
+            if (line.Length < 11 || line[0] != ':' || line.Length % 2 == 0)
+            {
+                throw new FormatException("Not an Intel HEX record: " + line);
             }
 
             byte[] bytes = new byte[(line.Length - 1) / 2];
@@ -39,13 +44,13 @@ namespace HexInIt
             {
                 if (!byte.TryParse(line.Substring(1 + 2 * i, 2), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out bytes[i]))
                 {
-                    return null;
+                    throw new FormatException("Not an Intel HEX record: " + line);
                 }
                 sum += bytes[i];
             }
             if (bytes.Length != bytes[0] + 5 || sum != 0)
             {
-                return null;
+                throw new FormatException("Not an Intel HEX record: " + line);
             }
 
             byte[] data = new byte[bytes[0]];

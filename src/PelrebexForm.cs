@@ -348,10 +348,18 @@ namespace TelvaVio
                     catch (Exception ex)
                     {
                         MessageBox.Show(ex.Message);
+                        // Drops the part that was read, so no partial image is downloaded.
+                        _cnt = 0;
+                        Ex_Flash.Clear();
                         if (_PSR != null)
                         {
                             _PSR.Close();
                             _PSR = null;
+                        }
+                        if (_PSW != null)
+                        {
+                            _PSW.Close();
+                            _PSW = null;
                         }
                     }
                 }
@@ -453,6 +461,12 @@ namespace TelvaVio
             }
             catch (Exception ex)
             {
+                // A failure after the port opened ends the download as failed and closes the port.
+                if (SD_Com.IsOpen)
+                {
+                    Incomplete = true;
+                    onFinish();
+                }
                 tb_status.BackColor = Color.DarkTurquoise;
                 tb_status.Text = ex.Message.ToString();
                 cmb_com.Text = "Auto Search";
@@ -575,6 +589,7 @@ namespace TelvaVio
                         {
                             _numOfRetries = 0;
                             _Incomplete = true; // Download failed. Stop.
+                            Incomplete = true;
                             break;
                         }
                         else if (_numOfRetries >= 2)
@@ -611,7 +626,8 @@ namespace TelvaVio
                     }
 
                     // A 0x00 reply is accepted here as well as 0x5E. The test uses the last byte
-                    // read, so it can also match a byte left over from an earlier state.
+                    // read, so it can also match a byte left over from an earlier state. Any other
+                    // reply counts as a retry and goes back to state 0x00.
                     if (_inp == 0x5E || _inp == 0x00)       // Wait for 0x5E - Entered Boot Mode
                     {
                         if (state == 0x04)
@@ -632,6 +648,11 @@ namespace TelvaVio
 
                             state = 0x05;
                         }
+                    }
+                    else if (state == 0x04)
+                    {
+                        state = 0x00;
+                        _numOfRetries++;
                     }
 
                     // Reads up to seven bytes with a one second timeout. Any 0x3F among them moves

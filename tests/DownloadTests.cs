@@ -60,6 +60,28 @@ namespace PelrebexDownloader.Tests
             }
         }
 
+        // A robot that goes before the handshake ends, one that sends only zeros, and one that
+        // answers the form's 0x55 with neither 0x5E nor 0x00.
+        [Theory]
+        [InlineData("SYSTEM:printf 9; head -c2 >/dev/null")]
+        [InlineData("OPEN:/dev/zero")]
+        [InlineData("SYSTEM:printf 9; head -c2 >/dev/null; printf U; head -c1 >/dev/null; printf A; cat >/dev/null")]
+        public void AFailedHandshakeIsReportedAndFreesThePort(string device)
+        {
+            using (VirtualLine line = new VirtualLine(0, false, device))
+            using (Form form = Forms.Open())
+            {
+                Forms.Find<TextBox>(form, "Lb_Address").Text = WriteHex(".hex");
+                PickPort(form, line.Port);
+                Forms.Download(form);
+
+                Button download = Forms.Find<Button>(form, "btn_Dwonload");
+                Assert.Equal("20", registry.Read("Status"));
+                Assert.True(download.Enabled);
+                Assert.Equal("Download", download.Text);
+            }
+        }
+
         [Fact]
         public void PbothexFromTheHexCConversionGivesTheSameImage()
         {

@@ -150,8 +150,9 @@ namespace PelrebexDownloader.Tests
         [Fact]
         public void DownloadChecksFileAndPortFirst()
         {
-            string notHex = Path.Combine(Path.GetTempPath(), "not-intel.hex");
-            File.WriteAllText(notHex, "firmware\n");
+            // A record, then a line that is not one.
+            string broken = Path.Combine(Path.GetTempPath(), "broken.hex");
+            File.WriteAllText(broken, ":04001000AA5500FFEE\nfirmware\n:00000001FF\n");
             string hex = Path.Combine(Path.GetTempPath(), "checks.hex");
             File.WriteAllText(hex, ":04001000AA5500FFEE\n:00000001FF\n");
             using (Form form = Forms.Open())
@@ -161,8 +162,8 @@ namespace PelrebexDownloader.Tests
                 Forms.Download(form);
                 Assert.Equal("Select a Hex file", Forms.Status(form));
 
-                address.Text = notHex;
-                Forms.Download(form);
+                address.Text = broken;
+                Forms.DownloadPastMessageBox(form);
                 Assert.Equal("Select a Hex file", Forms.Status(form));
 
                 address.Text = hex;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using TelvaVio;
@@ -32,6 +33,17 @@ namespace PelrebexDownloader.Tests
         public static void Download(Form form)
         {
             Find<Button>(form, "btn_Dwonload").PerformClick();
+        }
+
+        // Clicks Download, and closes the message box that the form shows meanwhile.
+        public static void DownloadPastMessageBox(Form form)
+        {
+            using (Timer timer = new Timer { Interval = 200 })
+            {
+                timer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().LastOrDefault(open => open.Modal)?.Close();
+                timer.Start();
+                Download(form);
+            }
         }
 
         // A mouse click on the port name list.

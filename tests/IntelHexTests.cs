@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -28,9 +29,9 @@ namespace PelrebexDownloader.Tests
         [InlineData("04001000AA5500FFEE")]    // no colon
         [InlineData(":05001000AA5500FFEE")]   // byte count does not fit the line
         [InlineData(":04001000AA5500FGEE")]   // not a hex digit
-        public void ReadGivesNullForALineThatIsNotARecord(string line)
+        public void ReadThrowsForALineThatIsNotARecord(string line)
         {
-            Assert.Null(new IntelHex().Read(Reader(line + "\n")));
+            Assert.Throws<FormatException>(() => new IntelHex().Read(Reader(line + "\n")));
         }
 
         [Fact]

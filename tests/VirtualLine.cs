@@ -7,7 +7,7 @@ namespace PelrebexDownloader.Tests
 {
     // A virtual serial line made with socat. Port is linked where SerialPort.GetPortNames looks;
     // the stand-in robot, where asked for, answers on the other end and writes the image that it
-    // receives to Image.
+    // receives to Image. A socat address given as device takes the other end instead.
     sealed class VirtualLine : IDisposable
     {
         public readonly string Port;
@@ -16,14 +16,14 @@ namespace PelrebexDownloader.Tests
         private readonly Process socat;
         private readonly Process robot;
 
-        public VirtualLine(int number, bool withRobot)
+        public VirtualLine(int number, bool withRobot, string device = null)
         {
             Port = "/dev/ttyUSB" + number;
             robotEnd = Path.Combine(Path.GetTempPath(), "pelrebex-robot" + number);
             Image = robotEnd + ".bin";
             File.Delete(Image);
-            socat = Start("socat", $"PTY,link={robotEnd},raw,echo=0 PTY,link={Port},raw,echo=0");
-            for (int i = 0; i < 100 && !(File.Exists(Port) && File.Exists(robotEnd)); i++)
+            socat = Start("socat", $"-t0 \"{device ?? $"PTY,link={robotEnd},raw,echo=0"}\" PTY,link={Port},raw,echo=0");
+            for (int i = 0; i < 100 && !(File.Exists(Port) && (device != null || File.Exists(robotEnd))); i++)
             {
                 Thread.Sleep(50);
             }
@@ -53,7 +53,7 @@ namespace PelrebexDownloader.Tests
         {
             foreach (Process process in new[] { robot, socat })
             {
-                if (process != null)
+                if (process != null && !process.HasExited)
                 {
                     process.Kill();
                     process.WaitForExit();
