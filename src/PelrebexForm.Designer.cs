@@ -18,7 +18,7 @@ namespace TelvaVio
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(PelrebexForm));
-            this.btn_Dwonload = new System.Windows.Forms.Button();
+            this.btn_Download = new System.Windows.Forms.Button();
             this.groupBox1 = new System.Windows.Forms.GroupBox();
             this.labelPortName = new System.Windows.Forms.Label();
             this.label2 = new System.Windows.Forms.Label();
@@ -42,23 +42,23 @@ namespace TelvaVio
             this.groupBox2.SuspendLayout();
             this.SuspendLayout();
             // 
-            // btn_Dwonload
+            // btn_Download
             // 
-            this.btn_Dwonload.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(56)))), ((int)(((byte)(0)))));
-            this.btn_Dwonload.CausesValidation = false;
-            this.btn_Dwonload.Cursor = System.Windows.Forms.Cursors.Default;
-            this.btn_Dwonload.FlatAppearance.BorderSize = 0;
-            this.btn_Dwonload.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.btn_Dwonload.Font = new System.Drawing.Font("Calibri", 11.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.btn_Dwonload.ForeColor = System.Drawing.SystemColors.WindowText;
-            this.btn_Dwonload.Location = new System.Drawing.Point(9, 22);
-            this.btn_Dwonload.Name = "btn_Dwonload";
-            this.btn_Dwonload.Size = new System.Drawing.Size(250, 22);
-            this.btn_Dwonload.TabIndex = 1;
-            this.btn_Dwonload.Text = "Download";
-            this.btn_Dwonload.UseMnemonic = false;
-            this.btn_Dwonload.UseVisualStyleBackColor = false;
-            this.btn_Dwonload.Click += new System.EventHandler(this.btn_Dwonload_Click);
+            this.btn_Download.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(56)))), ((int)(((byte)(0)))));
+            this.btn_Download.CausesValidation = false;
+            this.btn_Download.Cursor = System.Windows.Forms.Cursors.Default;
+            this.btn_Download.FlatAppearance.BorderSize = 0;
+            this.btn_Download.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.btn_Download.Font = new System.Drawing.Font("Calibri", 11.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.btn_Download.ForeColor = System.Drawing.SystemColors.WindowText;
+            this.btn_Download.Location = new System.Drawing.Point(9, 22);
+            this.btn_Download.Name = "btn_Download";
+            this.btn_Download.Size = new System.Drawing.Size(250, 22);
+            this.btn_Download.TabIndex = 1;
+            this.btn_Download.Text = "Download";
+            this.btn_Download.UseMnemonic = false;
+            this.btn_Download.UseVisualStyleBackColor = false;
+            this.btn_Download.Click += new System.EventHandler(this.btn_Download_Click);
             // 
             // groupBox1
             // 
@@ -131,7 +131,7 @@ namespace TelvaVio
             // 
             this.groupBox4.BackColor = System.Drawing.Color.Transparent;
             this.groupBox4.Controls.Add(this.tb_status);
-            this.groupBox4.Controls.Add(this.btn_Dwonload);
+            this.groupBox4.Controls.Add(this.btn_Download);
             this.groupBox4.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(178)));
             this.groupBox4.ForeColor = System.Drawing.SystemColors.HighlightText;
             this.groupBox4.Location = new System.Drawing.Point(210, 120);
@@ -331,7 +331,7 @@ namespace TelvaVio
         private System.Windows.Forms.ProgressBar progressBarDownload;
         private System.Windows.Forms.TextBox tb_status;
         private System.Windows.Forms.OpenFileDialog lfd;
-        private System.Windows.Forms.Button btn_Dwonload;
+        private System.Windows.Forms.Button btn_Download;
         private System.Windows.Forms.TextBox Lb_Address;
         private System.Windows.Forms.Button button1;
         private System.Windows.Forms.Button buttonReset;

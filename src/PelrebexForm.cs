@@ -17,27 +17,27 @@ namespace TelvaVio
         private IntelHex _Hex = new IntelHex();
         private StreamReader _PSR = null;
         private StreamWriter _PSW = null;
-        private IntelHexStructure _Sreturn;
-        private ModifyRegistry User_des = new ModifyRegistry();
+        private IntelHexStructure _record;
+        private ModifyRegistry _registry = new ModifyRegistry();
         private byte[] _data = new byte[10];
-        private byte[] _ftmp = new byte[256];
+        private byte[] _pageBuffer = new byte[256];
         private List<byte> Ex_Flash = new List<byte>();
         private string[] _com = new string[10];
         private bool _status;
-        private bool _btmp;
+        private bool _pelrebexFound;
         bool finish = false;
         private bool Incomplete = false;
-        private bool _Incomplete = false;
+        private bool _handshakeFailed = false;
         private byte Try_Num = 2;
         private byte _numOfRetries = 0;
         private byte _numOfZeros = 0;
         private byte _inp = 0;
         private int _cnt = 0;
         private byte state = 0x00;
-        private int _kk = 0;
-        private int P_num = 0;
-        private int _P_num = 0;
-        private int _num = 0;
+        private int _padStart = 0;
+        private int _page = 0;
+        private int _lastPage = 0;
+        private int _portIndex = 0;
         private bool encryptorMode = false;
         private bool encryptLastPage = false;
 
@@ -47,8 +47,8 @@ namespace TelvaVio
 
             // The registry value "Status" reports progress to other processes. 0 is idle, 5 is
             // downloading, 10 is success and 20 is failure.
-            User_des.Write("Status", "0");
-            Lb_Address.Text = User_des.Read("User_address");
+            _registry.Write("Status", "0");
+            Lb_Address.Text = _registry.Read("User_address");
             if (string.IsNullOrEmpty(Lb_Address.Text))
             {
                 try
@@ -65,7 +65,7 @@ namespace TelvaVio
             cmb_com.Items.Clear();
 
             // Restore the last user COM set up.
-            cmb_com.Text = User_des.Read("User_Com");
+            cmb_com.Text = _registry.Read("User_Com");
             if (string.IsNullOrEmpty(cmb_com.Text))
             {
                 cmb_com.Text = "Auto Search";
@@ -103,9 +103,9 @@ namespace TelvaVio
                     {
                         this.Invoke(new Action(() =>
                         {
-                            if (User_des.Read("Download") == "1")
+                            if (_registry.Read("Download") == "1")
                             {
-                                User_des.Write("Download", "0");
+                                _registry.Write("Download", "0");
                                 _Start();
                             }
                         }));
@@ -131,7 +131,7 @@ namespace TelvaVio
                 sfd = Lb_Address.Text;
                 if (string.IsNullOrEmpty(sfd))
                 {
-                    sfd = User_des.Read("User_address");
+                    sfd = _registry.Read("User_address");
                 }
                 if (string.IsNullOrEmpty(sfd))
                 {
@@ -252,7 +252,7 @@ namespace TelvaVio
             cmb_com_AddValidPorts();
         }
 
-        private void btn_Dwonload_Click(object sender, EventArgs e)
+        private void btn_Download_Click(object sender, EventArgs e)
         {
             _Start();
         }
@@ -260,12 +260,12 @@ namespace TelvaVio
         private void lfd_FileOk(object sender, System.ComponentModel.CancelEventArgs e)
         {
             Lb_Address.Text = lfd.FileName.ToString();
-            User_des.Write("User_address", Lb_Address.Text);
+            _registry.Write("User_address", Lb_Address.Text);
         }
 
         private void cmb_com_SelectedIndexChanged(object sender, EventArgs e)
         {
-            _num = cmb_com.SelectedIndex;
+            _portIndex = cmb_com.SelectedIndex;
         }
 
         private void Open_filehex()
@@ -309,13 +309,13 @@ namespace TelvaVio
 
                     try
                     {
-                        User_des.Write("User_address", Lb_Address.Text);
+                        _registry.Write("User_address", Lb_Address.Text);
                         Ex_Flash.Clear();
                         // Reads records until _Hex.Read returns null, which marks the end of file.
                         while (true)
                         {
                             _HexRead();
-                            if (!(_Sreturn == null))
+                            if (!(_record == null))
                             {
                                 lfd.Dispose();
                             }
@@ -336,9 +336,9 @@ namespace TelvaVio
                             }
                         }
 
-                        // Integer division rounds down, so _P_num is the index of the last page,
+                        // Integer division rounds down, so _lastPage is the index of the last page,
                         // not the number of pages.
-                        _P_num = _cnt / 256;
+                        _lastPage = _cnt / 256;
                         if (_PSR != null)
                         {
                             _PSR.Close();
@@ -386,49 +386,49 @@ namespace TelvaVio
 
         private void _HexRead()
         {
-            _Sreturn = _Hex.Read(_PSR);
+            _record = _Hex.Read(_PSR);
             // A null record tells two cases apart. When _cnt is 0 nothing was read, so the file is
             // reported as incorrect. Otherwise the end of file was reached after some data.
-            if (_Sreturn == null && _cnt == 0)
+            if (_record == null && _cnt == 0)
             {
                 tb_status.BackColor = Color.DarkTurquoise;
                 tb_status.Text = "Incorrect Hex file";
             }
             else
             {
-                if (_Sreturn == null && _cnt != 0)
+                if (_record == null && _cnt != 0)
                 {
                     tb_status.BackColor = Color.DeepSkyBlue;
                     tb_status.Text = "File Loaded";
                 }
                 else
                 {
-                    if (_Sreturn.type == 0)
+                    if (_record.type == 0)
                     {
-                        for (byte b = 0; b < _Sreturn.dataLen; b += 1)
+                        for (byte b = 0; b < _record.dataLen; b += 1)
                         {
-                            Ex_Flash.Add(_Sreturn.data[(int)b]);
+                            Ex_Flash.Add(_record.data[(int)b]);
                             if (encryptorMode)
                             {
                                 // Masks each data byte with the running byte offset modulo 256, so
                                 // the mask cycles every 256 bytes of file data. For example, the
                                 // byte at offset 300 is XORed with 44. Ex_Flash already got the
                                 // unmasked byte on the line above.
-                                _Sreturn.data[(int)b] ^= (byte)((_cnt + b) % 256);
+                                _record.data[(int)b] ^= (byte)((_cnt + b) % 256);
                             }
                         }
                         // _cnt counts only the data bytes of type 0 records. The download sizes
                         // pages from it, and a value of 0 is read elsewhere as "no file loaded".
-                        _cnt += (int)_Sreturn.dataLen;
+                        _cnt += (int)_record.dataLen;
                     }
                     // In .hex-c mode every record read is written to the .pbothex output. Only
                     // data records are rebuilt with the masked bytes first, and other record types
                     // are written unchanged.
                     if (encryptorMode)
                     {
-                        if (_Sreturn.type == 0)
+                        if (_record.type == 0)
                         {
-                            _Hex.NewRecord(_Sreturn.type, _Sreturn.address, _Sreturn.data, _Sreturn.dataLen);
+                            _Hex.NewRecord(_record.type, _record.address, _record.data, _record.dataLen);
                         }
                         _Hex.Write(_PSW);
                     }
@@ -450,7 +450,7 @@ namespace TelvaVio
 
                 tb_status.BackColor = Color.DeepSkyBlue;
                 tb_status.Text = "Port Opened";
-                btn_Dwonload.Text = "Close Port";
+                btn_Download.Text = "Close Port";
 
                 SD_Com.DtrEnable = false;
                 System.Threading.Thread.Sleep(100);
@@ -470,7 +470,7 @@ namespace TelvaVio
                 tb_status.BackColor = Color.DarkTurquoise;
                 tb_status.Text = ex.Message.ToString();
                 cmb_com.Text = "Auto Search";
-                User_des.Write("User_Com", "");
+                _registry.Write("User_Com", "");
                 Console.Beep();
             }
         }
@@ -478,7 +478,7 @@ namespace TelvaVio
 
         /// <summary>
         /// Runs the bootloader handshake and page transfer on the UI thread, so the form does not
-        /// repaint until it returns. Needs SD_Com opened and Ex_Flash, _cnt and _P_num filled by
+        /// repaint until it returns. Needs SD_Com opened and Ex_Flash, _cnt and _lastPage filled by
         /// Open_filehex; if the port is not open it only re-enables the button.
         /// </summary>
         private void _Download()
@@ -494,14 +494,14 @@ namespace TelvaVio
                 SD_Com.DiscardOutBuffer();
 
                 SD_Com.BaudRate = Convert.ToInt32(cmb_baudrate.Text);
-                User_des.Write("Status", "5");
+                _registry.Write("Status", "5");
 
-                User_des.Write("User_Com", cmb_com.Text);
-                btn_Dwonload.Enabled = false;
+                _registry.Write("User_Com", cmb_com.Text);
+                btn_Download.Enabled = false;
 
                 progressBarDownload.Step = 1;
-                // Progress runs from 0 to _P_num, which matches the index of the last page.
-                progressBarDownload.Maximum = _P_num;
+                // Progress runs from 0 to _lastPage, which matches the index of the last page.
+                progressBarDownload.Maximum = _lastPage;
 
                 do
                 {
@@ -588,7 +588,7 @@ namespace TelvaVio
                         if (_numOfRetries >= 4)
                         {
                             _numOfRetries = 0;
-                            _Incomplete = true; // Download failed. Stop.
+                            _handshakeFailed = true; // Download failed. Stop.
                             Incomplete = true;
                             break;
                         }
@@ -634,10 +634,10 @@ namespace TelvaVio
                         {
                             // The page count goes out low byte first. Bit 7 of the high byte marks
                             // a plain .hex file whose last-page padding is not XOR-masked, so
-                            // _P_num must stay below 0x8000. For example, _P_num = 0x0123 is sent
+                            // _lastPage must stay below 0x8000. For example, _lastPage = 0x0123 is sent
                             // as 0x23, 0x01, or as 0x23, 0x81 for a .hex file.
-                            _data[1] = (byte)(_P_num >> 8);
-                            _data[0] = (byte)_P_num;
+                            _data[1] = (byte)(_lastPage >> 8);
+                            _data[0] = (byte)_lastPage;
 
                             if (!encryptLastPage)
                             {
@@ -692,36 +692,36 @@ namespace TelvaVio
                         Console.Beep();
                         try
                         {
-                            P_num = 0;
-                            // Sends _P_num + 1 pages because _P_num is _cnt / 256, which rounds
-                            // down. For example, _cnt = 600 gives _P_num = 2, so pages 0, 1 and 2
+                            _page = 0;
+                            // Sends _lastPage + 1 pages because _lastPage is _cnt / 256, which rounds
+                            // down. For example, _cnt = 600 gives _lastPage = 2, so pages 0, 1 and 2
                             // are sent, and page 2 carries 88 data bytes and 168 bytes of padding.
                             // When _cnt is an exact multiple of 256, the last page is all padding.
-                            while (P_num < _P_num + 1)
+                            while (_page < _lastPage + 1)
                             {
                                 for (Int32 k = 0; k < 0x100; k += 1)
                                 {
-                                    Int32 getFlashIndex = P_num * 256 + k;
-                                    // Stops at the end of the data. The bytes of _ftmp after this
+                                    Int32 getFlashIndex = _page * 256 + k;
+                                    // Stops at the end of the data. The bytes of _pageBuffer after this
                                     // point still hold the previous page until the padding below
                                     // overwrites them.
                                     if (getFlashIndex >= _cnt) { break; }
-                                    _ftmp[k] = Ex_Flash[getFlashIndex];
+                                    _pageBuffer[k] = Ex_Flash[getFlashIndex];
                                 }
                                 // Pad the rest of the last page
-                                if (P_num == _P_num)
+                                if (_page == _lastPage)
                                 {
                                     // Padding starts at _cnt % 256. On the last page each pad byte
                                     // is 0xFF, or 0xFF XOR its offset in the page when
                                     // encryptLastPage is set, so its value depends on k and not on
                                     // the data.
-                                    _kk = _cnt % 256;
-                                    for (int k = _kk; k < 0x100; k++)
+                                    _padStart = _cnt % 256;
+                                    for (int k = _padStart; k < 0x100; k++)
                                     {
-                                        _ftmp[k] = 0xFF;
+                                        _pageBuffer[k] = 0xFF;
                                         if (encryptLastPage)
                                         {
-                                            _ftmp[k] ^= (byte)k;
+                                            _pageBuffer[k] ^= (byte)k;
                                         }
                                     }
                                 }
@@ -732,8 +732,8 @@ namespace TelvaVio
                                 // sent.
                                 try
                                 {
-                                    _data[2] = (byte)(P_num >> 8);
-                                    _data[3] = (byte)P_num;
+                                    _data[2] = (byte)(_page >> 8);
+                                    _data[3] = (byte)_page;
                                     SD_Com.Write(_data, 2, 1);
                                     SD_Com.Write(_data, 3, 1);
                                 }
@@ -747,7 +747,7 @@ namespace TelvaVio
                                 }
                                 try
                                 {
-                                    SD_Com.Write(_ftmp, 0, 0x100);
+                                    SD_Com.Write(_pageBuffer, 0, 0x100);
                                 }
                                 catch
                                 {
@@ -772,7 +772,7 @@ namespace TelvaVio
                                 try
                                 {
                                     _inp = (byte)SD_Com.ReadByte();
-                                    progressBarDownload.Value = P_num;
+                                    progressBarDownload.Value = _page;
                                 }
                                 catch
                                 {
@@ -785,16 +785,16 @@ namespace TelvaVio
                                 // The transfer ends only when 0x7E arrives after the last page. A
                                 // 0x7E after an earlier page is ignored and the loop keeps
                                 // sending.
-                                if (_inp == 0x7E && P_num == _P_num)		// Wait for 0x7E - End of Flash Download
+                                if (_inp == 0x7E && _page == _lastPage)		// Wait for 0x7E - End of Flash Download
                                 {
                                     _data[9] = 0xFF;
                                     SD_Com.Write(_data, 9, 1);
                                     SD_Com.Write(_data, 9, 1);
-                                    P_num = 0;
+                                    _page = 0;
                                     finish = true;
                                     break;
                                 }
-                                P_num++;
+                                _page++;
                             }
                             if (Incomplete)
                             {
@@ -821,7 +821,7 @@ namespace TelvaVio
                 onFinish();
 
             }
-            btn_Dwonload.Enabled = true;
+            btn_Download.Enabled = true;
         }
 
         /// <summary>
@@ -863,7 +863,7 @@ namespace TelvaVio
             {
                 if (_cnt != 0)
                 {
-                    if (btn_Dwonload.Text == "Download")
+                    if (btn_Download.Text == "Download")
                     {
                         if (cmb_com.Text == "Auto Search")
                         {
@@ -907,9 +907,9 @@ namespace TelvaVio
                                                     {
                                                         SD_Com.ReadTimeout = 100;
                                                         SD_Com.Open();
-                                                        _btmp = Ping();
+                                                        _pelrebexFound = Ping();
                                                         System.Threading.Thread.Sleep(1);
-                                                        if (_btmp)
+                                                        if (_pelrebexFound)
                                                         {
                                                             cmb_com.Text = SD_Com.PortName.ToString();
 
@@ -930,12 +930,12 @@ namespace TelvaVio
                                             }
                                         }
                                         System.Threading.Thread.Sleep(1);
-                                        if (_btmp)
+                                        if (_pelrebexFound)
                                         {
                                             break;
                                         }
                                     }
-                                    if (_btmp)
+                                    if (_pelrebexFound)
                                     {
                                         OpenComPortAndDownload();
                                     }
@@ -951,18 +951,18 @@ namespace TelvaVio
                                     tb_status.Text = "Check Connection!";
                                     cmb_com.Text = "Auto Search";
                                     state = 0x00;
-                                    _kk = 0;
+                                    _padStart = 0;
                                     _cnt = 0;
-                                    _P_num = 0;
+                                    _lastPage = 0;
                                     finish = false;
                                     Console.Beep();
                                     _status = false;
-                                    _btmp = false;
+                                    _pelrebexFound = false;
                                     Incomplete = false;
 
                                     SD_Com.Close();
                                     SD_Com = null;
-                                    btn_Dwonload.Text = "Download";
+                                    btn_Download.Text = "Download";
                                 }
                             }
                         }
@@ -970,9 +970,9 @@ namespace TelvaVio
                         {
                             if (cmb_com.Text != "")
                             {
-                                // _num is the last SelectedIndex. A value of -1 means the text was
+                                // _portIndex is the last SelectedIndex. A value of -1 means the text was
                                 // typed and not picked from the list.
-                                if (_num == -1)
+                                if (_portIndex == -1)
                                 {
                                     tb_status.BackColor = Color.DarkTurquoise;
                                     tb_status.Text = "Select a COM Port";
@@ -1009,7 +1009,7 @@ namespace TelvaVio
             }
         }
 
-        private string get_PelrebexFirmwareFolder()
+        private string GetPelrebexFirmwareFolder()
         {
             return Directory.GetCurrentDirectory() + @"\firmwares\";
 
@@ -1019,8 +1019,8 @@ namespace TelvaVio
         {
             try
             {
-                Lb_Address.Text = get_PelrebexFirmwareFolder();
-                User_des.Write("User_address", Lb_Address.Text);
+                Lb_Address.Text = GetPelrebexFirmwareFolder();
+                _registry.Write("User_address", Lb_Address.Text);
             }
             catch
             {
@@ -1034,7 +1034,7 @@ namespace TelvaVio
             try
             {
 
-                string sfd = get_PelrebexFirmwareFolder();
+                string sfd = GetPelrebexFirmwareFolder();
                 // The indices follow the order of the combo box items in the designer. An index
                 // outside 0 to 6 leaves only the firmware folder path.
                 switch (comboBoxPelrebexVer.SelectedIndex)
@@ -1064,7 +1064,7 @@ namespace TelvaVio
                         break;
                 }
                 Lb_Address.Text = sfd;
-                User_des.Write("User_address", Lb_Address.Text);
+                _registry.Write("User_address", Lb_Address.Text);
             }
             catch
             {
@@ -1083,22 +1083,22 @@ namespace TelvaVio
             Ex_Flash.Clear();
 
             // Resetting _cnt to 0 forces the next _Start to read the file again.
-            if (_Incomplete || Incomplete || finish)
+            if (_handshakeFailed || Incomplete || finish)
             {
-                cmb_com.Text = User_des.Read("User_Com");
+                cmb_com.Text = _registry.Read("User_Com");
                 state = 0x00;
-                _kk = 0;
+                _padStart = 0;
                 _cnt = 0;
-                _P_num = 0;
-                _Incomplete = false;
+                _lastPage = 0;
+                _handshakeFailed = false;
                 _status = false;
-                _btmp = false;
+                _pelrebexFound = false;
                 if (SD_Com != null)
                 {
                     SD_Com.Close();
                     SD_Com = null;
                 }
-                btn_Dwonload.Text = "Download";
+                btn_Download.Text = "Download";
             }
             if (Incomplete)
             {
@@ -1106,7 +1106,7 @@ namespace TelvaVio
                 tb_status.BackColor = Color.DarkOrchid;
                 tb_status.Text = "Download Failed!";
                 Console.Beep();
-                User_des.Write("Status", "20");
+                _registry.Write("Status", "20");
             }
             if (finish)
             {
@@ -1114,13 +1114,13 @@ namespace TelvaVio
                 tb_status.BackColor = Color.MediumSlateBlue;
                 tb_status.Text = "Downloaded Successfully";
                 Console.Beep();
-                User_des.Write("Status", "10");
+                _registry.Write("Status", "10");
             }
 
             _numOfRetries = 0;
             _numOfZeros = 0;
             state = 0x00;
-            btn_Dwonload.Enabled = true;
+            btn_Download.Enabled = true;
         }
     }
 }

@@ -75,7 +75,7 @@ namespace PelrebexDownloader.Tests
                 PickPort(form, line.Port);
                 Forms.Download(form);
 
-                Button download = Forms.Find<Button>(form, "btn_Dwonload");
+                Button download = Forms.Find<Button>(form, "btn_Download");
                 Assert.Equal("20", registry.Read("Status"));
                 Assert.True(download.Enabled);
                 Assert.Equal("Download", download.Text);

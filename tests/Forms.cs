@@ -32,7 +32,7 @@ namespace PelrebexDownloader.Tests
 
         public static void Download(Form form)
         {
-            Find<Button>(form, "btn_Dwonload").PerformClick();
+            Find<Button>(form, "btn_Download").PerformClick();
         }
 
         // Clicks Download, and closes the message box that the form shows meanwhile.
