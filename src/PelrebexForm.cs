@@ -79,7 +79,7 @@ namespace TelvaVio
             try
             {
                 System.Reflection.AssemblyName assemblyName = System.Reflection.Assembly.GetExecutingAssembly().GetName();
-                this.Text = $"{assemblyName.Name} {assemblyName.Version.ToString()}";
+                this.Text = $"{assemblyName.Name} {assemblyName.Version}";
             }
             catch
             {
@@ -259,7 +259,7 @@ namespace TelvaVio
 
         private void lfd_FileOk(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            Lb_Address.Text = lfd.FileName.ToString();
+            Lb_Address.Text = lfd.FileName;
             _registry.Write("User_address", Lb_Address.Text);
         }
 
@@ -315,7 +315,7 @@ namespace TelvaVio
                         while (true)
                         {
                             _HexRead();
-                            if (!(_record == null))
+                            if (_record != null)
                             {
                                 lfd.Dispose();
                             }
@@ -407,19 +407,19 @@ namespace TelvaVio
                     {
                         for (byte b = 0; b < _record.dataLen; b += 1)
                         {
-                            Ex_Flash.Add(_record.data[(int)b]);
+                            Ex_Flash.Add(_record.data[b]);
                             if (encryptorMode)
                             {
                                 // Masks each data byte with the running byte offset modulo 256, so
                                 // the mask cycles every 256 bytes of file data. For example, the
                                 // byte at offset 300 is XORed with 44. Ex_Flash already got the
                                 // unmasked byte on the line above.
-                                _record.data[(int)b] ^= (byte)((_cnt + b) % 256);
+                                _record.data[b] ^= (byte)((_cnt + b) % 256);
                             }
                         }
                         // _cnt counts only the data bytes of type 0 records. The download sizes
                         // pages from it, and a value of 0 is read elsewhere as "no file loaded".
-                        _cnt += (int)_record.dataLen;
+                        _cnt += _record.dataLen;
                     }
                     // In .hex-c mode every record read is written to the .pbothex output. Only
                     // data records are rebuilt with the masked bytes first, and other record types
@@ -440,7 +440,7 @@ namespace TelvaVio
         {
             try
             {
-                cmb_com.Text = SD_Com.PortName.ToString();
+                cmb_com.Text = SD_Com.PortName;
 
                 SD_Com.ReadTimeout = 100;
                 SD_Com.Open();
@@ -468,7 +468,7 @@ namespace TelvaVio
                     onFinish();
                 }
                 tb_status.BackColor = Color.DarkTurquoise;
-                tb_status.Text = ex.Message.ToString();
+                tb_status.Text = ex.Message;
                 cmb_com.Text = "Auto Search";
                 _registry.Write("User_Com", "");
                 Console.Beep();
@@ -660,14 +660,12 @@ namespace TelvaVio
                     // back to 57600. A timeout sends the machine back to state 0x00.
                     if (state == 0x05)
                     {
-                        byte[] inp = new byte[7];
                         SD_Com.ReadTimeout = 1000;
                         for (int i = 0; i < 7; i++)
                         {
                             try
                             {
                                 _inp = (byte)SD_Com.ReadByte();
-                                inp[i] = _inp;
                                 if (_inp == 0x3F)
                                 {
                                     state = 0x06;       // Start to Write Flash
@@ -911,7 +909,7 @@ namespace TelvaVio
                                                         System.Threading.Thread.Sleep(1);
                                                         if (_pelrebexFound)
                                                         {
-                                                            cmb_com.Text = SD_Com.PortName.ToString();
+                                                            cmb_com.Text = SD_Com.PortName;
 
                                                         }
                                                         // Lowering DTR before closing ends the probe without
@@ -922,7 +920,7 @@ namespace TelvaVio
                                                     catch (Exception ex)
                                                     {
                                                         tb_status.BackColor = Color.DarkTurquoise;
-                                                        tb_status.Text = ex.Message.ToString();
+                                                        tb_status.Text = ex.Message;
                                                         Console.Beep();
                                                         break;
                                                     }
